@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RalveNia
+{
+    public partial class App : Application
+    {
+    }
+}

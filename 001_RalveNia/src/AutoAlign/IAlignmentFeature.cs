@@ -1,0 +1,25 @@
+/*
+ * Contract for a fixture feature: a per-point error that is compared against the fixture
+ * threshold, bounds that build the fixture's valid area, and scaling for unit changes.
+ */
+using JoeScan.Pinchot;
+
+namespace RalveNia.AutoAlign
+{
+    /// <summary>
+    /// An alignment feature is a line or circle that can be used in a fixture.
+    /// </summary>
+    public interface IAlignmentFeature
+    {
+        /// <summary>
+        /// The type of the feature. "CircleFeature" or "LineFeature"
+        /// </summary>
+        public string Type { get; }
+
+        double AlignmentError(Point2D pt);
+
+        Rect GetBounds();
+
+        IAlignmentFeature Scale(double scale);
+    }
+}

@@ -1,0 +1,9 @@
+namespace RalveNia.Enums
+{
+    public enum ApplicationPrivilegeLevel
+    {
+        None,
+        Vendor,
+        JoeScan
+    }
+}

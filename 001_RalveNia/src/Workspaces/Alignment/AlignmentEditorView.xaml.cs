@@ -1,0 +1,15 @@
+using Caliburn.Micro;
+using System.Windows.Controls;
+using Utility;
+using WPF.JoshSmith.ServiceProviders.UI;
+
+namespace RalveNia.Workspaces.Alignment
+{
+    public partial class AlignmentEditorView
+    {
+        public AlignmentEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Caliburn.Micro;
+
+namespace RalveNia.Workspaces.Alignment;
+
+public class HelpOverlayViewModel : Screen
+{
+    public HelpOverlayViewModel()
+    {
+    }
+}
