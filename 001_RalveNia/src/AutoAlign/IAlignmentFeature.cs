@@ -3,12 +3,15 @@
  * threshold, bounds that build the fixture's valid area, and scaling for unit changes.
  */
 using JoeScan.Pinchot;
+using JsonSubTypes;
+using Newtonsoft.Json;
 
 namespace RalveNia.AutoAlign
 {
     /// <summary>
     /// An alignment feature is a line or circle that can be used in a fixture.
     /// </summary>
+    [JsonConverter(typeof(JsonSubtypes), "Type")]
     public interface IAlignmentFeature
     {
         /// <summary>

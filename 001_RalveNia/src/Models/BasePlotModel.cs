@@ -36,7 +36,7 @@ namespace RalveNia.Models
     /// </summary>
     protected BasePlotModel()
     {
-      this.logger = LogManager.GetCurrentClassLogger();
+      this.logger = NLog.LogManager.GetCurrentClassLogger();
       this.logger.Debug("created new BasePlotModel");
 
       this.ColorService = IoC.Get<IItemColorService>();

@@ -57,7 +57,7 @@ namespace RalveNia.Workspaces
                 NotifyOfPropertyChange(nameof(ModelIsEmpty));
                 NotifyOfPropertyChange(nameof(ModelHasChanges));
             };
-            Activated += (sender, args) => WorkspaceActivated();
+            Activated += (sender, args) => { WorkspaceActivated(); return Task.CompletedTask; };
             // Deactivation work runs on a thread-pool task that is not awaited, so overrides must
             // marshal any UI access and may still be running when the next activation starts.
             Deactivated += (sender, args) => Task.Run(WorkspaceDeactivated);

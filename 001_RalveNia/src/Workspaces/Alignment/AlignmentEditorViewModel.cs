@@ -68,7 +68,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
             ConvertAndDisplay();
         }
     }
-    private ScanSystem tempSystem;
+    private JoeScan.Pinchot.ScanSystem tempSystem;
     private ScanHeadOrientation selectedOrientation;
 
     public ScanHeadOrientation SelectedOrientation

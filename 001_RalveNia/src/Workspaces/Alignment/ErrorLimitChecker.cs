@@ -19,6 +19,7 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using NLog;
 using Point = System.Windows.Point;
 using ScanSystem = ScanSystemBuilder.Dto.ScanSystemDto;
+using Units = UnitsNet.Units;
 
 namespace RalveNia.Workspaces.Alignment;
 
@@ -89,7 +90,7 @@ public class ErrorLimitChecker
 
             if (errorplane.ToUnit(Units.LengthUnit.Millimeter).Value > ErrorThreshold.ToUnit(Units.LengthUnit.Millimeter).Value) return AlignmentQuality.Error;
             if (errorplane.ToUnit(Units.LengthUnit.Millimeter).Value > WarnThreshold.ToUnit(Units.LengthUnit.Millimeter).Value) return AlignmentQuality.Warn;
-            if (errorplane.ToUnit(Units.LengthUnit.Millimeter).Value.ApproximatelyEquals(0)) return AlignmentQuality.Unknown;
+            if (((double)errorplane.ToUnit(Units.LengthUnit.Millimeter).Value).ApproximatelyEquals(0)) return AlignmentQuality.Unknown;
             return AlignmentQuality.Ok;
         }
 

@@ -18,7 +18,7 @@ namespace RalveNia.Workspaces.Diagnostics
         private readonly ScanHeadDto head;
         private readonly IDialogService dialogService;
         private readonly ISettings settings;
-        private ILogger logger = LogManager.GetCurrentClassLogger();
+        private ILogger logger = NLog.LogManager.GetCurrentClassLogger();
         private string content = "";
         private bool isBusy;
 

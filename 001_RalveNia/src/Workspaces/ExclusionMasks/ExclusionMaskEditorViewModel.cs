@@ -51,7 +51,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
 
 		private readonly Dictionary<AlignableItem, ExclusionMaskDto> cache = new Dictionary<AlignableItem, ExclusionMaskDto>();
 		private ExclusionMaskDto activeMask;
-		private ScanSystem tempSystem;
+		private JoeScan.Pinchot.ScanSystem tempSystem;
 
 		public ExclusionMaskEditorViewModel(CanvasOverlayViewModel canvasOverlay, LiveVideoViewModel cameraPreview)
 		{

@@ -33,7 +33,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
         uint minCameraExposureTimeUs;
         uint imageExposureTimeUs;
         bool isBusy;
-        ScanSystem currentSystem;
+        JoeScan.Pinchot.ScanSystem currentSystem;
         AlignableItem currentItem;
         bool applyMask;
         ExclusionMaskDto exclusionMask;
@@ -150,7 +150,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
             }
         }
 
-        public ScanSystem CurrentSystem
+        public JoeScan.Pinchot.ScanSystem CurrentSystem
         {
             get { return currentSystem; }
             set

@@ -260,7 +260,7 @@ namespace RalveNia.Workspaces.Exposure
         private void PreviewThread(CancellationToken token)
         {
             logger.Debug("PreviewThread starting.");
-            ScanSystem scanSystem = null;
+            JoeScan.Pinchot.ScanSystem scanSystem = null;
             try
             {
                 if (SelectedScanHead == null || !SelectedScanHead.IsOnline)

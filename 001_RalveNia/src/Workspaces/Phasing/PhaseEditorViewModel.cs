@@ -18,7 +18,7 @@ public class PhaseEditorViewModel : WorkspaceBase {
     private readonly IWindowManager windowManager;
     public NotifierService Notifier { get; }
 
-    private ScanSystem? scanSystem;
+    private JoeScan.Pinchot.ScanSystem? scanSystem;
     private uint minScanPeriod;
 
     public uint MinScanPeriod {

@@ -206,7 +206,7 @@ namespace RalveNia.Workspaces.Preview
         var minScanPeriod = pinchot.GetMinScanPeriod();
         Logger.Debug( $"Min Scan Period is: {minScanPeriod}" );
 
-        pinchot.StartScanning( minScanPeriod + 30, DataFormat.XYBrightnessFull, enableFrameScanningMode ? ScanningMode.Frame : ScanningMode.Profile );
+        pinchot.StartScanning( minScanPeriod + 30, JoeScan.Pinchot.DataFormat.XYBrightnessFull, enableFrameScanningMode ? ScanningMode.Frame : ScanningMode.Profile );
 
         var ct             = scanTokenSource.Token;
         var profilesPerSec = 0;
