@@ -1,0 +1,8 @@
+namespace RalveNia.Interfaces
+{
+    public interface IWorkspace
+    {
+        string Id { get; }
+        int RequestedToolbarIndex { get; }
+    }
+}

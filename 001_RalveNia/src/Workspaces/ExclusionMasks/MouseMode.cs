@@ -1,0 +1,9 @@
+namespace RalveNia.Workspaces.ExclusionMasks
+{
+	public enum MouseMode
+	{
+		None,
+		Select,
+		Rect
+	}
+}

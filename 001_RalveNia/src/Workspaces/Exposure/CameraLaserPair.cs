@@ -1,0 +1,6 @@
+using JoeScan.Pinchot;
+
+namespace RalveNia.Workspaces.Exposure
+{
+    public record CameraLaserPair(Camera Camera, Laser Laser);
+}

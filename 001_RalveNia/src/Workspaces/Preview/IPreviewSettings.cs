@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace RalveNia.Workspaces.Preview
+{
+    public interface IPreviewSettings
+    {
+        [DefaultValue(50)]
+        int RefreshIntervalMs { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RalveNia.Workspaces.Window;
+
+public enum PolygonEditorMouseMode
+{
+    ViewPolygonMode,
+    CreatePolygonMode,
+    EditPolygonMode
+}
