@@ -10,6 +10,7 @@ using AdonisUI.Controls;
 using Caliburn.Micro;
 using JoeScan.Pinchot;
 using RalveNia.Services;
+using ScanSystemBuilder.Dto;
 using UnitsNet;
 
 namespace RalveNia.Workspaces.Phasing;
@@ -176,6 +177,8 @@ public class PhaseEditorViewModel : WorkspaceBase {
     protected override void OnViewAttached(object view, object context) {
         if (view is PhaseEditorView v) {
             phaseGrid = v.PhaseGrid;
+            // Activation runs before the view is attached, so the columns are built here too.
+            AdjustColumns();
         }
     }
 
@@ -265,14 +268,29 @@ public class PhaseEditorViewModel : WorkspaceBase {
     }
 
     private void AdjustColumns() {
+        if (phaseGrid == null) return;
         RemoveAllColumns();
         var maxPhaseNo = PhaseableItems.Any() ? PhaseableItems.Max(q => q.Phase) : -1;
         for (var i = 0; i <= maxPhaseNo; i++) {
             AddNewColumn(phaseGrid.Columns.OfType<PhasingGridColumn>().Count());
         }
+        RecalculatePhaseDurations();
     }
 
     public void RecalculatePhaseDurations() {
-        if(scanSystem == null) return;
+        if(scanSystem == null || phaseGrid == null) return;
+        // The temporary system is rebuilt with the heads' exposure and the pending phase table.
+        scanSystem.Dispose();
+        scanSystem = Model.CreatePinchot(Model.ScanHeads.Values.Select(q => q.Id), ScanSystemCreationFlags.All | ScanSystemCreationFlags.NoPhaseTable);
+        foreach (var column in phaseGrid.Columns.OfType<PhasingGridColumn>().OrderBy(q => q.PhaseNumber)) {
+            var items = PhaseableItems.Where(q => q.Phase == column.PhaseNumber).Select(q => q.Item).ToList();
+            column.Duration = items.Select(q => q.Head.Exposure.MaxLaserOnTimeUs).DefaultIfEmpty(0u).Max();
+            scanSystem.AddPhase();
+            foreach (var item in items) {
+                if (item.IsCameraDriven) scanSystem.AddPhaseElement(item.Head.Id, item.Camera);
+                else scanSystem.AddPhaseElement(item.Head.Id, item.Laser);
+            }
+        }
+        MinScanPeriod = scanSystem.GetMinScanPeriod();
     }
 }
