@@ -1,4 +1,3 @@
-using RalveNia.Admin;
 using System.Windows;
 using System.Windows.Controls;
 

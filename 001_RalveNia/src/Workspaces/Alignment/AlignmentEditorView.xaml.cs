@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using System.Windows.Controls;
-using Utility;
 using WPF.JoshSmith.ServiceProviders.UI;
 
 namespace RalveNia.Workspaces.Alignment

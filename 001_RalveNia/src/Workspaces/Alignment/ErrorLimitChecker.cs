@@ -3,7 +3,6 @@ using JoeScan.Pinchot;
 using RalveNia.Events;
 using RalveNia.Helpers;
 using RalveNia.Interfaces;
-using RalveNia.Interfaces.Workspace;
 using RalveNia.Models;
 using ScanSystemBuilder;
 using ScanSystemBuilder.Dto;

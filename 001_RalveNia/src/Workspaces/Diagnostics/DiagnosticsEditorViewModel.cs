@@ -12,7 +12,6 @@ using RalveNia.Events;
 using RalveNia.Services;
 using ScanSystemBuilder;
 using ScanSystemBuilder.Dto;
-using ScanSystemBuilder.Serialization;
 using MessageBox = AdonisUI.Controls.MessageBox;
 using Path = System.IO.Path;
 using RalveNia.Interfaces;

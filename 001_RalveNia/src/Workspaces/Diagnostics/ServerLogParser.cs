@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using RalveNia.Services;
-using RalveNia.Validators;
 using ScanSystemBuilder;
 using ScanSystemBuilder.Dto;
-using ScanSystemBuilder.Validators;
 
 namespace RalveNia.Workspaces.Diagnostics
 {

@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using RalveNia.Dialogs;
 using RalveNia.Helpers;
 using RalveNia.Interfaces;
-using RalveNia.SystemManager.QuickConfigure;
 using Microsoft.Win32;
 using ScanSystemBuilder;
 
