@@ -19,7 +19,7 @@ namespace ScanSystemBuilder
             Raw = 0,
             ApplyAlignment = 1,
             ApplyMask = 2,
-            ApplyExposure = 3
+            ApplyExposure = 4
         }
 
         private AlignmentDto alignment;
@@ -31,6 +31,7 @@ namespace ScanSystemBuilder
         private bool hasMaskChanges;
         private int phase;
         private bool hasExposureChanges;
+        private ScanSystem pinchot;
 
         public ScanHeadDto Head { get; set; }
         public Camera Camera { get; }
@@ -245,11 +246,48 @@ namespace ScanSystemBuilder
 
         public IProfile GetProfile(SetupProfileFlags flags = SetupProfileFlags.Raw, ICollection<Point2D> window = default)
         {
-            return default;
+            ClearAndConnect();
+            var head = pinchot.GetScanHeadByID(Head.Id);
+            if (flags.HasFlag(SetupProfileFlags.ApplyExposure)) head.Configure(Head.Exposure.ToConfiguration());
+            Setup(head, flags.HasFlag(SetupProfileFlags.ApplyAlignment), flags.HasFlag(SetupProfileFlags.ApplyMask), window);
+            return IsCameraDriven ? head.GetDiagnosticProfile(Camera) : head.GetDiagnosticProfile(Laser);
         }
 
+        /// <summary>
+        /// Sets this item's alignment, mask and the given window (when it is a polygon) on its device head
+        /// </summary>
+        internal void Setup(ScanHead head, bool applyAlignment, bool applyMask, ICollection<Point2D> window)
+        {
+            if (applyAlignment)
+            {
+                if (IsCameraDriven) head.SetAlignment(Camera, Alignment.RollDeg, Alignment.ShiftX, Alignment.ShiftY, Head.Orientation);
+                else head.SetAlignment(Laser, Alignment.RollDeg, Alignment.ShiftX, Alignment.ShiftY, Head.Orientation);
+            }
+
+            if (applyMask)
+            {
+                var m = head.CreateExclusionMask();
+                Mask.RasterizeTo(m);
+                if (IsCameraDriven) head.SetExclusionMask(Camera, m);
+                else head.SetExclusionMask(Laser, m);
+            }
+
+            if (window is { Count: >= 3 })
+            {
+                var w = JoeScan.Pinchot.ScanWindow.CreateScanWindowPolygonal(window);
+                if (IsCameraDriven) head.SetWindow(Camera, w);
+                else head.SetWindow(Laser, w);
+            }
+        }
+
+        /// <summary>
+        /// Drops the previous device connection and connects a fresh, raw system of this item's head
+        /// </summary>
         private void ClearAndConnect()
         {
+            pinchot?.Dispose();
+            pinchot = Head.Parent.CreatePinchot(Head.Id, ScanSystemCreationFlags.NoPhaseTable);
+            pinchot.Connect(TimeSpan.FromSeconds(1));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -261,7 +299,9 @@ namespace ScanSystemBuilder
 
         public CameraImage GetImage(uint cameraExposureTimeUs, uint laserOnTimeUs, CancellationToken ct)
         {
-            return default;
+            ClearAndConnect();
+            ct.ThrowIfCancellationRequested();
+            return pinchot.GetScanHeadByID(Head.Id).GetDiagnosticCameraImage(Camera, cameraExposureTimeUs, Laser, laserOnTimeUs);
         }
     }
 }

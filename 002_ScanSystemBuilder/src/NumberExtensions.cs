@@ -25,5 +25,9 @@ namespace ScanSystemBuilder
             return Math.Abs(source - other) /
                           (Math.Abs(source) + Math.Abs(other) + 1) < MACHINE_FLOAT_EPSILON;
         }
+
+        public static uint Clamp(this uint value, uint min, uint max) => value < min ? min : value > max ? max : value;
+
+        public static int Clamp(this int value, int min, int max) => value < min ? min : value > max ? max : value;
     }
 }
