@@ -3,8 +3,8 @@ namespace JoeScan.Pinchot;
 
 public class ExclusionMask
 {
-    public const int Width = 1456;
-    public const int Height = 1088;
+    internal const int Width = 1456;
+    internal const int Height = 1088;
     private readonly bool[] pixels = new bool[Width * Height];
 
     internal ExclusionMask() { }
@@ -16,5 +16,5 @@ public class ExclusionMask
                 pixels[y * Width + x] = true;
     }
 
-    public bool IsSet(int column, int row) => pixels[row * Width + column];
+    internal bool IsSet(int column, int row) => pixels[row * Width + column];
 }

@@ -25,7 +25,7 @@ public class ScanHead
     }
 
     public uint ID { get; }
-    public uint SerialNumber { get; }
+    internal uint SerialNumber { get; }
     internal bool IsConnected => points != null;
 
     internal static string Folder => Environment.GetEnvironmentVariable("PINCHOT_SIMULATED_HEADS");

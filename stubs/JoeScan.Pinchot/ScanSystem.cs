@@ -14,7 +14,7 @@ public class ScanSystem : IDisposable
 
     public ScanSystem(ScanSystemUnits units) => Units = units;
 
-    public ScanSystemUnits Units { get; }
+    internal ScanSystemUnits Units { get; }
     public IReadOnlyList<ScanHead> ScanHeads => heads;
     public bool IsConnected { get; private set; }
     public bool IsScanning { get; private set; }
