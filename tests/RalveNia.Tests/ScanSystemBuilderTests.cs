@@ -2,6 +2,7 @@ using JoeScan.Pinchot;
 using ScanSystemBuilder;
 using ScanSystemBuilder.Dto;
 using ScanSystemBuilder.Extensions;
+using ScanSystemBuilder.Networking;
 using Xunit;
 
 namespace RalveNia.Tests;
@@ -130,11 +131,15 @@ public class ScanSystemBuilderTests
     [Fact]
     public void ExclusionMask_rasterizes_its_rects()
     {
-        var mask = new ScanSystem(ScanSystemUnits.Inches).CreateScanHead(1, 0, ProductType.JS50WX).CreateExclusionMask();
+        var head = new ScanSystem(ScanSystemUnits.Inches).CreateScanHead(1, 0, ProductType.JS50WX);
+        var mask = head.CreateExclusionMask();
         var dto = new ExclusionMaskDto();
         dto.SetRects(new[] { new MaskRect(10, 20, 5, 5) });
         dto.RasterizeTo(mask);
-        Assert.Equal((true, true, false, false), (mask.IsSet(10, 20), mask.IsSet(14, 24), mask.IsSet(15, 20), mask.IsSet(10, 25)));
+        head.SetExclusionMask(Camera.C1, mask);
+        var data = head.GetDiagnosticCameraImage(Camera.C1, 1000, Laser.L1, 0).Data;
+        Func<int, int, int> free = (col, row) => data[row * 1456 + col] & 1;
+        Assert.Equal((0, 0, 1, 1), (free(10, 20), free(14, 24), free(15, 20), free(10, 25)));
     }
 
     [Fact]
@@ -154,5 +159,19 @@ public class ScanSystemBuilderTests
         Assert.Equal(new[] { new Point2D(1, 11, 100) }, aligned.GetValidXYPoints());
         Assert.Equal((1456u, 1088u), (image.Width, image.Height));
         Assert.Equal(3, Enumerable.Range(0, image.PeaksLength).Count(c => image.GetPeak(c).HasValue));
+    }
+
+    [Fact]
+    public void IPMonitor_reports_a_watched_address_while_monitoring()
+    {
+        var monitor = new IPMonitor();
+        using var changed = new ManualResetEventSlim();
+        monitor.IPStatusChanged += (_, e) => { if (e.IPAddress == "127.0.0.1") changed.Set(); };
+        monitor.Watch("127.0.0.1");
+        Assert.False(monitor.IsOnline("127.0.0.1"));
+        monitor.StartMonitoring();
+        Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
+        monitor.StopMonitoring();
+        Assert.True(monitor.IsOnline("127.0.0.1"));
     }
 }
