@@ -3,8 +3,7 @@ using System;
 namespace ScanSystemBuilder.Dto
 {
     /// <summary>
-    /// What <see cref="ScanSystemDto.CreatePinchot(System.Collections.Generic.IEnumerable{uint}, ScanSystemCreationFlags)"/>
-    /// configures. None: raw profiles with the phase table.
+    /// What ScanSystemDto.CreatePinchot configures; no flag: raw profiles with the phase table from the items' Phase
     /// </summary>
     [Flags]
     public enum ScanSystemCreationFlags
