@@ -1,5 +1,6 @@
 using System.Windows;
 using Caliburn.Micro;
+using JoeScan.Pinchot;
 using RalveNia.AutoAlign;
 using RalveNia.Helpers;
 using RalveNia.Models;
