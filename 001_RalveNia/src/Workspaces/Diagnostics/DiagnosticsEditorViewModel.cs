@@ -26,7 +26,7 @@ namespace RalveNia.Workspaces.Diagnostics
         private readonly NotifierService notifier;
         public ServerLogCollectionViewModel ServerLogCollection { get; }
 
-        public IList<ScanHeadDto> Heads { get; } = new List<ScanHeadDto>();
+        public IList<ScanHeadDto> Heads { get; } = new BindableCollection<ScanHeadDto>();
         
         public DiagnosticsEditorViewModel(
             ServerLogCollectionViewModel serverLogCollection, NotifierService notifier)
