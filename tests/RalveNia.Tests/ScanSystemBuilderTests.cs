@@ -129,6 +129,17 @@ public class ScanSystemBuilderTests
     }
 
     [Fact]
+    public void CreatePinchot_for_the_exposure_preview_applies_the_heads_exposure()
+    {
+        SimulateHead100();
+        var dto = MakeSystem();
+        dto.ScanHeads[0].Exposure = new ScanHeadConfigurationDto { DefLaserOnTimeUs = 700 };
+        using var system = dto.CreatePinchot(0u, ScanSystemCreationFlags.ExcludeCalibrationFile);
+        system.Connect(TimeSpan.FromSeconds(1));
+        Assert.Equal((ushort)700, system.GetScanHeadByID(0).GetDiagnosticProfile(Camera.C1).LaserOnTimeUs);
+    }
+
+    [Fact]
     public void ExclusionMask_rasterizes_its_rects()
     {
         var head = new ScanSystem(ScanSystemUnits.Inches).CreateScanHead(1, 0, ProductType.JS50WX);

@@ -8,7 +8,7 @@ namespace ScanSystemBuilder.Dto
     [Flags]
     public enum ScanSystemCreationFlags
     {
-        /// <summary>Raw profiles, no phase table</summary>
+        /// <summary>Raw profiles with the head's exposure, no phase table</summary>
         ExcludeCalibrationFile = 1,
         NoPhaseTable = 2,
         /// <summary>Every head with its alignment</summary>

@@ -120,7 +120,7 @@ namespace ScanSystemBuilder.Dto
             foreach (var dto in heads)
             {
                 var head = system.CreateScanHead(dto.Serial, dto.Id, dto.ProductType);
-                if (all) head.Configure(dto.Exposure.ToConfiguration());
+                if (all || flags.HasFlag(ScanSystemCreationFlags.ExcludeCalibrationFile)) head.Configure(dto.Exposure.ToConfiguration());
                 foreach (var item in dto.AlignableItems)
                 {
                     item.Setup(head, alignment, all, all && item.ScanWindow.Enabled ? item.ScanWindow.Vertices : null);

@@ -158,14 +158,15 @@ public class PhaseEditorViewModel : WorkspaceBase {
         else
             columnToDelete = ((DataGridColumnHeader)theColumnHeader).Column as PhasingGridColumn;
 
-        foreach (var pickableItem in PhaseableItems.Where(q => q.Phase == columnToDelete.PhaseNumber))
-            pickableItem.Phase = -1;
-
         phaseGrid.Columns.Remove(columnToDelete);
 
         columns = phaseGrid.Columns.OfType<PhasingGridColumn>().ToList();
         for (var index = 0; index < columns.Count(); index++)
             columns[index].PhaseNumber = index;
+
+        // Items of later phases move down with their columns.
+        foreach (var pickableItem in PhaseableItems.Where(q => q.Phase >= columnToDelete.PhaseNumber))
+            pickableItem.Phase = pickableItem.Phase == columnToDelete.PhaseNumber ? -1 : pickableItem.Phase - 1;
 
         NotifyOfPropertyChange(() => CanRemovePhase);
     }
