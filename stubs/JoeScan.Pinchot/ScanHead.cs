@@ -57,10 +57,10 @@ public class ScanHead
     internal void Disconnect() => points = null;
 
     public void SetAlignment(Camera camera, double rollDeg, double shiftX, double shiftY, ScanHeadOrientation orientation) =>
-        alignments[Key(camera)] = new(rollDeg, shiftX, shiftY, orientation == ScanHeadOrientation.SENSOR_DOWNSTREAM);
+        alignments[Key(camera)] = new(rollDeg, shiftX, shiftY, orientation == ScanHeadOrientation.CABLE_DOWNSTREAM);
 
     public void SetAlignment(Laser laser, double rollDeg, double shiftX, double shiftY, ScanHeadOrientation orientation) =>
-        alignments[Key(laser)] = new(rollDeg, shiftX, shiftY, orientation == ScanHeadOrientation.SENSOR_DOWNSTREAM);
+        alignments[Key(laser)] = new(rollDeg, shiftX, shiftY, orientation == ScanHeadOrientation.CABLE_DOWNSTREAM);
 
     public void SetWindow(Camera camera, ScanWindow window) => windows[Key(camera)] = window;
     public void SetWindow(Laser laser, ScanWindow window) => windows[Key(laser)] = window;

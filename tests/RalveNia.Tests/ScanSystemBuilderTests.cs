@@ -98,6 +98,16 @@ public class ScanSystemBuilderTests
     }
 
     [Fact]
+    public void Same_fixture_or_orientation_is_no_edit()
+    {
+        var dto = MakeSystem();
+        dto.HasChanges = false;
+        dto.ScanHeads[0].Fixture = "Fix";
+        dto.ScanHeads[0].Orientation = ScanHeadOrientation.CABLE_DOWNSTREAM;
+        Assert.False(dto.HasChanges);
+    }
+
+    [Fact]
     public void Refuses_duplicate_serial_and_unknown_head()
     {
         var dto = MakeSystem();
@@ -117,6 +127,7 @@ public class ScanSystemBuilderTests
         item.Mask.SetRects(new[] { new MaskRect(750, 170, 5, 20) });
         item.Phase = 0;
         dto.ScanHeads[0].Exposure = new ScanHeadConfigurationDto { DefLaserOnTimeUs = 600, MaxLaserOnTimeUs = 900 };
+        dto.ScanHeads[0].Orientation = ScanHeadOrientation.SENSOR_DOWNSTREAM; // unmirrored
         var back = DtoExtensions.DeserializeFromString(dto.SerializeToString());
 
         using var system = back.CreatePinchot(back.ScanHeads.Keys, ScanSystemCreationFlags.All);
@@ -148,6 +159,7 @@ public class ScanSystemBuilderTests
         SimulateHead100();
         var item = MakeSystem().AlignableItems[0];
         item.Alignment.ShiftY = 1;
+        item.Head.Orientation = ScanHeadOrientation.SENSOR_DOWNSTREAM; // unmirrored
         item.Mask.SetRects(new[] { new MaskRect(0, 0, 740, 1088) });
 
         var raw = item.GetProfile();

@@ -29,14 +29,14 @@ namespace ScanSystemBuilder.Dto
         public ScanHeadOrientation Orientation
         {
             get => orientation;
-            set { orientation = value; Changed(); }
+            set { if (value == orientation) return; orientation = value; Changed(); }
         }
 
         [JsonProperty(Order = 4)]
         public string Fixture
         {
             get => fixture;
-            set { fixture = value; Changed(); }
+            set { if (value == fixture) return; fixture = value; Changed(); }
         }
 
         [JsonProperty(Order = 5)]
