@@ -49,6 +49,7 @@ namespace ScanSystemBuilder
 
         public bool HasChanges => HasAlignmentChanges || HasMaskChanges || HasWindowChanges || HasExposureChanges;
         public bool IsOnline => Head.IsOnline;
+        internal void OnlineChanged() => OnPropertyChanged(nameof(IsOnline));
 
         public void ClearChanges()
         {

@@ -52,9 +52,13 @@ public class XamlPlatformProvider : IPlatformProvider
 
     public object GetFirstNonGeneratedView(object view) => view is Window w && View.IsGenerated(w) ? w.Content : view;
 
+    private static readonly DependencyProperty AttachedOnceProperty = DependencyProperty.RegisterAttached("AttachedOnce", typeof(bool), typeof(XamlPlatformProvider));
+
+    // Only a view's first attachment runs the handler; a cached view shown again does not.
     public void ExecuteOnFirstLoad(object view, Action<object> handler)
     {
-        if (view is not FrameworkElement e) return;
+        if (view is not FrameworkElement e || (bool)e.GetValue(AttachedOnceProperty)) return;
+        e.SetValue(AttachedOnceProperty, true);
         if (e.IsLoaded) { handler(e); return; }
         RoutedEventHandler h = null;
         h = (_, _) => { e.Loaded -= h; handler(e); };

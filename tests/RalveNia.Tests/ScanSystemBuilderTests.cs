@@ -174,4 +174,28 @@ public class ScanSystemBuilderTests
         monitor.StopMonitoring();
         Assert.True(monitor.IsOnline("127.0.0.1"));
     }
+
+    private class FakeChecker : INetworkStatusChecker
+    {
+        public event EventHandler<ScanSystemBuilder.Events.IPStatusChangedEventArgs> IPStatusChanged;
+        public string Online;
+        public void StartMonitoring() { }
+        public void StopMonitoring() { }
+        public void Watch(string ipAddress) { }
+        public bool IsOnline(string ipAddress) => ipAddress == Online;
+        public void Answer(string ip) => IPStatusChanged?.Invoke(this, new(Online = ip, System.Net.NetworkInformation.IPStatus.Success));
+    }
+
+    [Fact]
+    public void Item_tells_when_its_head_comes_online()
+    {
+        var head = new ScanSystemDto(ScanSystemUnits.Inches, "S").AddHead(100, ProductType.JS50WX);
+        var checker = new FakeChecker();
+        head.StatusChecker = checker;
+        var told = new List<string>();
+        head.AlignableItems[0].PropertyChanged += (_, e) => told.Add(e.PropertyName);
+        checker.Answer(head.IpAddress);
+        Assert.True(head.AlignableItems[0].IsOnline);
+        Assert.Equal(new[] { nameof(AlignableItem.IsOnline) }, told);
+    }
 }

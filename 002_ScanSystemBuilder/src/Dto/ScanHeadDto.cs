@@ -73,6 +73,7 @@ namespace ScanSystemBuilder.Dto
             {
                 statusChecker = value;
                 statusChecker?.Watch(IpAddress);
+                if (statusChecker != null) statusChecker.IPStatusChanged += (_, e) => { if (e.IPAddress == IpAddress) AlignableItems.ForEach(i => i.OnlineChanged()); };
             }
         }
 

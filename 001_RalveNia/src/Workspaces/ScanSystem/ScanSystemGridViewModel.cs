@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Data;
 using Caliburn.Micro;
+using RalveNia.Models;
 using ScanSystemBuilder;
 
 namespace RalveNia.Workspaces.ScanSystem;
@@ -12,6 +13,10 @@ public class ScanSystemGridViewModel : Screen
 {
     private IEnumerable<AlignableItem>? alignableItems;
     private bool groupByHead = true;
+
+    // An unloaded system's items leave the grid.
+    public ScanSystemGridViewModel(ScanSystemManager manager) =>
+        manager.ModelLoaded += (_, e) => { if (e.NewSystem == null) AlignableItems = null; };
 
     public IEnumerable<AlignableItem>? AlignableItems
     {
