@@ -14,7 +14,7 @@ public static class Discovery
 {
     public static IEnumerable<JSDeviceInfo> Discover()
     {
-        var folder = Environment.GetEnvironmentVariable("PINCHOT_SIMULATED_HEADS");
+        var folder = ScanHead.Folder;
         if (!Directory.Exists(folder)) return [];
         return Directory.GetFiles(folder, "*.json").Where(f => uint.TryParse(Path.GetFileNameWithoutExtension(f), out _)).Select(f =>
         {
