@@ -338,6 +338,16 @@ public class ScanSystemEditorViewModel : WorkspaceBase
             {
                 Open(environmentService.GetCommandLineOptions()!.ScanSystem!);
             }
+            else
+            {
+                var options = environmentService.GetCommandLineOptions()!;
+                MessageBox.Show(new MessageBoxModel
+                {
+                    Text = string.Join(Environment.NewLine, new[] { options.ParseErrorText, options.HelpText }.Where(q => q != "")),
+                    Caption = "Command Line Options",
+                    Icon = MessageBoxImage.Information
+                });
+            }
         }
         else if (configuration.ShowStartupDialog)
         {
