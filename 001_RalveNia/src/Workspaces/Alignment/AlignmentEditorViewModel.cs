@@ -359,6 +359,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
 
     protected override void NewItemActivated()
     {
+        NotifyOfPropertyChange(() => CanUpdateProfile);
         if (ActiveItem is null)
         {
             LiveView.Clear();

@@ -30,7 +30,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
 			get => activeMask;
 			set
 			{
-				if (Equals(value, activeMask))
+				if (ReferenceEquals(value, activeMask))
 				{
 					return;
 				}

@@ -162,7 +162,7 @@ namespace RalveNia.Workspaces.Preview
       {
         scanTokenSource.Cancel();
         cts.Cancel();
-        thread.Join();
+        thread.Join( 100 );
         logger.Debug( "Stopped preview thread" );
       }
 

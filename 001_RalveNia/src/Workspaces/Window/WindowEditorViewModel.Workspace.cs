@@ -102,6 +102,7 @@ public partial class WindowEditorViewModel
         }
         NotifyOfPropertyChange(() => HasUnsavedChanges);
         cache.Clear();
+        cache[ActiveItem] = ActiveWindow;
     }
 
     private void AcceptForScanSystem()
@@ -113,6 +114,7 @@ public partial class WindowEditorViewModel
         }
         NotifyOfPropertyChange(() => HasUnsavedChanges);
         cache.Clear();
+        cache[ActiveItem] = ActiveWindow;
     }
 
     public void Revert()
