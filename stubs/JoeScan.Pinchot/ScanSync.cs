@@ -18,7 +18,7 @@ public class ScanSyncUpdateEvent : EventArgs
     public ScanSyncData Data { get; }
 }
 
-// raises ScanSyncUpdate twice a second while scansync.json ({"SerialNumber": 1234}) exists; encoder: 1000 counts/s
+// raises ScanSyncUpdate twice a second while scansync.json ({"SerialNumber": 1234, "SyncInputHigh": true}) exists; encoder: 1000 counts/s
 public class ScanSyncReceiver : IDisposable
 {
     private readonly long start = Stopwatch.GetTimestamp();
@@ -38,7 +38,8 @@ public class ScanSyncReceiver : IDisposable
         {
             SerialNumber = doc.RootElement.GetProperty("SerialNumber").GetUInt32(),
             LastTimestampNs = (ulong)elapsed.Ticks * 100,
-            EncoderValue = (long)elapsed.TotalMilliseconds
+            EncoderValue = (long)elapsed.TotalMilliseconds,
+            Flags = doc.RootElement.TryGetProperty("SyncInputHigh", out var high) && high.GetBoolean() ? EncoderFlags.SYNC_INPUT_HIGH : EncoderFlags.None
         }));
     }
 

@@ -221,4 +221,21 @@ public class ScanSystemBuilderTests
         Assert.True(head.AlignableItems[0].IsOnline);
         Assert.Equal(new[] { nameof(AlignableItem.IsOnline) }, told);
     }
+
+    [Fact]
+    public void Statusbar_shows_the_ScanSync_unit_and_its_sync_input()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(dir, "scansync.json"), """{"SerialNumber": 1234, "SyncInputHigh": true}""");
+        Environment.SetEnvironmentVariable("PINCHOT_SIMULATED_HEADS", dir);
+        var manager = new RalveNia.Models.ScanSystemManager();
+        var status = new RalveNia.Status.StatusbarViewModel(manager);
+        var updated = new ManualResetEventSlim();
+        status.PropertyChanged += (_, _) => updated.Set();
+
+        manager.Model = new ScanSystemDto(ScanSystemUnits.Inches, "S");
+        Assert.True(updated.Wait(TimeSpan.FromSeconds(5)));
+        manager.Model = null;
+        Assert.Equal(((uint?)1234, true), (status.ScanSyncSerial, status.SyncInputHigh));
+    }
 }
