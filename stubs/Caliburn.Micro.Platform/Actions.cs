@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
 using TriggerAction = Microsoft.Xaml.Behaviors.TriggerAction;
@@ -33,10 +31,9 @@ public static class Message
 
 public static class Parser
 {
-    // Makes the trigger for "[Event Name]", or for the element's usual event when the text is null.
+    // Makes the trigger for "[Event Name]", or for a button's Click when the text is null.
     public static Func<DependencyObject, string, TriggerBase> CreateTrigger = (target, triggerText) =>
-        new EventTrigger(triggerText?.Replace("[", "").Replace("]", "").Replace("Event", "").Trim()
-            ?? (target is ButtonBase or MenuItem ? "Click" : target is Selector ? "SelectionChanged" : target is TextBox ? "TextChanged" : "Loaded"));
+        new EventTrigger(triggerText?.Replace("[", "").Replace("]", "").Replace("Event", "").Trim() ?? "Click");
 
     public static IEnumerable<TriggerBase> Parse(DependencyObject target, string text)
     {
@@ -86,7 +83,7 @@ public class ActionMessage(string methodName, string[] parameters, object target
         if (t == null || source is { IsEnabled: false }) return;
         var methods = t.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == methodName).ToList();
         var method = methods.FirstOrDefault(m => m.GetParameters().Length == parameters.Length) ?? methods.First();
-        var args = method.GetParameters().Select((p, i) => Convert(i < parameters.Length ? Evaluate(parameters[i], source, parameter) : null, p.ParameterType)).ToArray();
+        var args = method.GetParameters().Select((p, i) => Convert(i < parameters.Length ? Evaluate(parameters[i], source) : null, p.ParameterType)).ToArray();
         method.Invoke(t, args);
     }
 
@@ -111,17 +108,16 @@ public class ActionMessage(string methodName, string[] parameters, object target
         return null;
     }
 
-    // $source, $dataContext, $eventArgs, $this, a named element, optionally followed by .Property.Path; otherwise a literal.
-    private static object Evaluate(string text, FrameworkElement source, object eventArgs)
+    // $source or $dataContext, optionally followed by .Property.Path; otherwise a literal.
+    private static object Evaluate(string text, FrameworkElement source)
     {
         if (text.Length > 1 && text[0] == '\'' && text[^1] == '\'') return text[1..^1];
         var parts = text.Split('.');
         object value = parts[0].ToLowerInvariant() switch
         {
-            "$source" or "$this" => source,
+            "$source" => source,
             "$datacontext" => source?.DataContext,
-            "$eventargs" => eventArgs,
-            _ => source?.FindName(parts[0]),
+            _ => null,
         };
         if (value == null) return text;
         foreach (var p in parts.Skip(1)) value = value?.GetType().GetProperty(p)?.GetValue(value);

@@ -1,4 +1,4 @@
-// Stand-in for Caliburn.Micro (WPF part): view location by name, x:Name conventions and the View/Bind attached properties
+// Stand-in for Caliburn.Micro (WPF part): view location by name, x:Name conventions and the View.Model attached property
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Markup;
 
-[assembly: XmlnsDefinition("http://caliburnmicro.com", "Caliburn.Micro")]
 [assembly: XmlnsDefinition("http://www.caliburnproject.org", "Caliburn.Micro")]
 
 namespace Caliburn.Micro;
@@ -32,9 +31,6 @@ public static class View
             ViewModelBinder.Bind(e.NewValue, view, null);
         }));
 
-    public static object GetModel(DependencyObject d) => d.GetValue(ModelProperty);
-    public static void SetModel(DependencyObject d, object value) => d.SetValue(ModelProperty, value);
-
     internal static DataTemplate DefaultTemplate
     {
         get
@@ -48,19 +44,6 @@ public static class View
     }
 }
 
-public static class Bind
-{
-    // Binds an existing view (the element) to the model, as View.Model does after locating a view.
-    public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached("Model", typeof(object), typeof(Bind),
-        new PropertyMetadata(null, (d, e) =>
-        {
-            if (e.NewValue != null) ViewModelBinder.Bind(e.NewValue, d, null);
-        }));
-
-    public static object GetModel(DependencyObject d) => d.GetValue(ModelProperty);
-    public static void SetModel(DependencyObject d, object value) => d.SetValue(ModelProperty, value);
-}
-
 public static class ViewLocator
 {
     // Name.Space.FooViewModel -> Name.Space.FooView in the model's assembly; a view cached by the model is reused.
@@ -72,8 +55,7 @@ public static class ViewLocator
             return cached;
         }
         var type = model.GetType();
-        var name = type.FullName!.EndsWith("ViewModel") ? type.FullName[..^5] : type.FullName + "View";
-        var viewType = type.Assembly.GetType(name);
+        var viewType = type.FullName!.EndsWith("ViewModel") ? type.Assembly.GetType(type.FullName[..^5]) : null;
         return viewType != null ? (UIElement)Activator.CreateInstance(viewType)! : new TextBlock { Text = $"Cannot find view for {type}." };
     }
 }
@@ -109,8 +91,8 @@ public static class ViewModelBinder
     private static void ApplyConvention(object model, FrameworkElement e)
     {
         var type = model.GetType();
-        var path = e.Name.Replace('_', '.');
-        var method = path.Contains('.') ? null : type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == path && !m.IsSpecialName);
+        var path = e.Name;
+        var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == path && !m.IsSpecialName);
         if (method != null && e is ButtonBase)
         {
             var trigger = Parser.CreateTrigger(e, null);
@@ -120,25 +102,12 @@ public static class ViewModelBinder
             action.Prepare(e);
             return;
         }
-        var prop = type.GetProperty(path.Split('.')[0]);
+        var prop = type.GetProperty(path);
         if (prop == null) return;
-        var simple = prop.PropertyType.IsValueType || prop.PropertyType == typeof(string);
         switch (e)
         {
             case ToggleButton:
                 SetBinding(e, ToggleButton.IsCheckedProperty, path, prop);
-                break;
-            case TextBox:
-                SetBinding(e, TextBox.TextProperty, path, prop, UpdateSourceTrigger.PropertyChanged);
-                break;
-            case TextBlock:
-                SetBinding(e, TextBlock.TextProperty, path, prop);
-                break;
-            case Image:
-                SetBinding(e, Image.SourceProperty, path, prop);
-                break;
-            case RangeBase:
-                SetBinding(e, RangeBase.ValueProperty, path, prop);
                 break;
             case ItemsControl items:
                 SetBinding(e, ItemsControl.ItemsSourceProperty, path, prop);
@@ -161,21 +130,16 @@ public static class ViewModelBinder
                 }
                 break;
             case ContentControl:
-                SetBinding(e, simple ? ContentControl.ContentProperty : View.ModelProperty, path, prop);
-                break;
-            default:
-                if (prop.PropertyType == typeof(bool) || prop.PropertyType == typeof(Visibility))
-                    SetBinding(e, UIElement.VisibilityProperty, path, prop, converter: prop.PropertyType == typeof(bool) ? new BooleanToVisibilityConverter() : null);
+                SetBinding(e, View.ModelProperty, path, prop);
                 break;
         }
     }
 
     // Leaves a property that the XAML already sets; read-only model properties bind one way.
-    private static void SetBinding(FrameworkElement e, DependencyProperty dp, string path, PropertyInfo prop,
-        UpdateSourceTrigger trigger = UpdateSourceTrigger.Default, IValueConverter converter = null)
+    private static void SetBinding(FrameworkElement e, DependencyProperty dp, string path, PropertyInfo prop)
     {
         if (e.ReadLocalValue(dp) != DependencyProperty.UnsetValue) return;
-        var writable = !path.Contains('.') && prop.CanWrite && prop.SetMethod!.IsPublic;
-        e.SetBinding(dp, new Binding(path) { Mode = writable ? BindingMode.Default : BindingMode.OneWay, UpdateSourceTrigger = trigger, Converter = converter });
+        var writable = prop.CanWrite && prop.SetMethod!.IsPublic;
+        e.SetBinding(dp, new Binding(path) { Mode = writable ? BindingMode.Default : BindingMode.OneWay });
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for ToastNotifications: a notifier that shows each message in a small window by a corner of the main window
+// Stand-in for ToastNotifications: a notifier that shows each message in a small window by the bottom-left corner of the main window
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -53,7 +53,7 @@ namespace ToastNotifications
             var offset = 0.0;
             for (var i = open.Count - 1; i >= 0; i--)
             {
-                var p = cfg.PositionProvider?.GetPosition(open[i].ActualWidth, open[i].ActualHeight, offset) ?? new Point(SystemParameters.WorkArea.Right - open[i].ActualWidth, SystemParameters.WorkArea.Bottom - open[i].ActualHeight - offset);
+                var p = cfg.PositionProvider.GetPosition(open[i].ActualHeight, offset);
                 open[i].Left = p.X;
                 open[i].Top = p.Y;
                 offset += open[i].ActualHeight + 5;
@@ -73,20 +73,23 @@ namespace ToastNotifications.Core
 
 namespace ToastNotifications.Position
 {
-    public enum Corner { TopRight, TopLeft, BottomRight, BottomLeft }
+    public enum Corner { BottomLeft }
 
-    public class WindowPositionProvider(Window parentWindow, Corner corner, double offsetX, double offsetY)
+    public class WindowPositionProvider
     {
+        private readonly Window parentWindow;
+        private readonly double offsetX, offsetY;
+
+        public WindowPositionProvider(Window parentWindow, Corner corner, double offsetX, double offsetY) =>
+            (this.parentWindow, this.offsetX, this.offsetY) = (parentWindow, offsetX, offsetY);
+
         // The window is read when a toast is shown, so a main window that did not yet exist when this was made is used.
-        internal Point GetPosition(double width, double height, double stackOffset)
+        internal Point GetPosition(double height, double stackOffset)
         {
             var w = parentWindow ?? Application.Current?.MainWindow;
             var r = w != null && w.WindowState != WindowState.Minimized ? new Rect(w.Left, w.Top, w.ActualWidth, w.ActualHeight) : SystemParameters.WorkArea;
             if (w is { WindowState: WindowState.Maximized }) r = SystemParameters.WorkArea;
-            var left = corner is Corner.TopLeft or Corner.BottomLeft;
-            var top = corner is Corner.TopLeft or Corner.TopRight;
-            return new Point(left ? r.Left + offsetX : r.Right - offsetX - width,
-                top ? r.Top + offsetY + stackOffset : r.Bottom - offsetY - height - stackOffset);
+            return new Point(r.Left + offsetX, r.Bottom - offsetY - height - stackOffset);
         }
     }
 }
