@@ -332,15 +332,15 @@ public class ScanSystemEditorViewModel : WorkspaceBase
     {
         base.OnViewLoaded(view);
 
-        if (environmentService.GetCommandLineOptions() != null)
+        var options = environmentService.GetCommandLineOptions();
+        if (options != null)
         {
-            if (environmentService.GetCommandLineOptions()!.ScanSystem != null)
+            if (options.ScanSystem != null)
             {
-                Open(environmentService.GetCommandLineOptions()!.ScanSystem!);
+                Open(options.ScanSystem);
             }
             else
             {
-                var options = environmentService.GetCommandLineOptions()!;
                 MessageBox.Show(new MessageBoxModel
                 {
                     Text = string.Join(Environment.NewLine, new[] { options.ParseErrorText, options.HelpText }.Where(q => q != "")),
