@@ -2,6 +2,7 @@ using Config.Net;
 using JoeScan.Pinchot;
 using NLog;
 using OxyPlot;
+using RalveNia.Controls;
 using RalveNia.Geometry;
 using RalveNia.Interfaces;
 using RalveNia.Models;
@@ -107,6 +108,33 @@ public class RalveNiaJobTests
             (e.MinLaserOnTimeUs, e.DefLaserOnTimeUs, e.MaxLaserOnTimeUs, e.LaserDetectionThreshold, e.SaturationThreshold, e.SaturationPercentage));
         Assert.True(system.HasChanges);
         Assert.Equal("", vm.Error);
+
+        vm.MaxLaserOnTimeUs = 3000;
+        vm.Apply();
+        Assert.Equal(1500u, system.ScanHeads[0].Exposure.MaxLaserOnTimeUs);
+    }
+
+    [Fact]
+    public void Workspace_navigation_wraps_and_stays_put_when_the_model_is_emptied()
+    {
+        var manager = new ScanSystemManager();
+        Caliburn.Micro.IoC.GetInstance = (t, _) => t == typeof(ScanSystemManager) ? manager : new PlotToolsViewModel();
+        var ws = new DiagnosticsEditorViewModel(new ServerLogCollectionViewModel(null!, null!), null!);
+        var system = new ScanSystemDto(ScanSystemUnits.Inches, "S");
+        system.AddHead(100, ProductType.JS50WX);
+        manager.Model = system;
+        var items = system.AlignableItems;
+        ws.ActiveItem = items[^1];
+
+        ws.GoToNextAlignableItem();
+        Assert.Same(items[0], ws.ActiveItem);
+        ws.GoToPreviousAlignableItem();
+        Assert.Same(items[^1], ws.ActiveItem);
+
+        manager.Model = new ScanSystemDto(ScanSystemUnits.Inches, "E");
+        ws.GoToNextAlignableItem();
+        ws.GoToPreviousAlignableItem();
+        Assert.Same(items[^1], ws.ActiveItem);
     }
 
     [Theory]

@@ -179,7 +179,6 @@ namespace RalveNia.AutoAlign
             // as they happen. Fixture must be set before calling, because it is used here without
             // a check.
             Error = Fixture.GetError(result);
-            Iterations = -1;
 
             return result;
         }
@@ -229,7 +228,7 @@ namespace RalveNia.AutoAlign
             // The profile is materialised once, so every trial transforms the same points.
             var pts = profile as Point2D[] ?? profile.ToArray();
             double prev_error = fixture.GetError(ApplyAlignment(pts.ToArray()));
-            if(prev_error == double.MaxValue)
+            if(prev_error == double.MaxValue || double.IsNaN(prev_error))
             {
                 Error = double.NaN;
                 return Error;

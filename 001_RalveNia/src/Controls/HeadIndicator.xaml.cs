@@ -69,7 +69,7 @@ public partial class HeadIndicator : UserControl
         DependencyProperty.Register(nameof(DisplayName),
             typeof(string),
             typeof(HeadIndicator),
-            new PropertyMetadata(null));
+            new PropertyMetadata("?"));
 
     /// <summary>
     /// Represents the string passed to the control

@@ -91,7 +91,7 @@ namespace RalveNia.Workspaces
 
         public void GoToPreviousAlignableItem()
         {
-            if (HasModel && ActiveItem != null)
+            if (HasModel && ActiveItem != null && !ModelIsEmpty)
             {
                 var index = Model.AlignableItems.IndexOf(ActiveItem);
                 // At the first item, or when IndexOf gives -1 for an item not in the list, this
@@ -108,7 +108,7 @@ namespace RalveNia.Workspaces
 
         public void GoToNextAlignableItem()
         {
-            if (HasModel && ActiveItem != null)
+            if (HasModel && ActiveItem != null && !ModelIsEmpty)
             {
                 var index = Model.AlignableItems.IndexOf(ActiveItem);
                 // Wraps from the last item to the first; an item not in the list gives -1 and so

@@ -57,7 +57,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
         get => selectedFixture;
         set
         {
-            if (Equals(value, selectedFixture)) return;
+            if (Equals(value, selectedFixture) || ActiveItem is null) return;
             selectedFixture = value;
             alignator.Fixture = new AlignmentFixture(selectedFixture, ActiveItem.Head.Parent.Units);
             LiveView.ShowFixture(new AlignmentFixture(selectedFixture, ActiveItem.Head.Parent.Units));
@@ -421,6 +421,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
             {
                 Logger.Info("Disposing temporary system");
                 tempSystem.Dispose();
+                tempSystem = null;
             }
         }
     }
@@ -445,6 +446,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
 
             Logger.Info("Disposing temporary system");
             tempSystem.Dispose();
+            tempSystem = null;
         }
     }
 

@@ -163,7 +163,7 @@ public class AlignmentPlotModel : BasePlotModel
             var last1 = lastMousePosition.X - firstMousePosition.X;
             var last2 = Math.Atan2(lastMousePosition.Y - firstMousePosition.Y, last1);
 
-            var diff = current2 - last2;
+            var diff = lastMousePosition.Equals(firstMousePosition) ? 0 : current2 - last2;
 
             var offsetX = firstMousePosition.X;
             var offsetY = firstMousePosition.Y;

@@ -113,8 +113,8 @@ public class ResultsOverlayViewModel : Screen
     private void UpdateCopyMenu()
     {
         CopyMenuEntries.Clear();
-        if (SelectedItem is null) return;
-        foreach (var ai in Manager.Model?.AlignableItems)
+        if (SelectedItem is null || Manager.Model is null) return;
+        foreach (var ai in Manager.Model.AlignableItems)
         {
             if (ai == SelectedItem)
             {

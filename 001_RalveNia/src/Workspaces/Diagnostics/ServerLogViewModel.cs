@@ -85,6 +85,7 @@ namespace RalveNia.Workspaces.Diagnostics
                 using var client = new HttpClient();
                 IsBusy = true;
                 Content = await client.GetStringAsync(new Uri(logUrl), cts.Token);
+                LogEntries.Clear();
                 foreach (var i in content.Split('\n'))
                 {
                     if(!string.IsNullOrEmpty(i))

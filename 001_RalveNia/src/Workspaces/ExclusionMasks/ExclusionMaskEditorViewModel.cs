@@ -99,7 +99,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
 
 			if (ActiveItem == null)
 			{
-				ActiveItem = Model.AlignableItems.FirstOrDefault();
+				ActiveItem = Model?.AlignableItems.FirstOrDefault();
 			}
 
 			CameraPreview.Start();
@@ -111,6 +111,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
 		protected override void WorkspaceDeactivated()
 		{
 			Logger.Info("Exclusion Mask Workspace Deactivated");
+			CameraPreview.CurrentSystem = null;
 			if (tempSystem != null)
 			{
 				if (tempSystem.IsConnected)
@@ -130,6 +131,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
 		{
 			ActiveItem.Mask.SetRects(ActiveMask.MaskRects);
 			cache.Remove(ActiveItem);
+			NewItemActivated();
 
 			NotifyOfPropertyChange(() => HasUnsavedChanges);
 			NotifyOfPropertyChange(() => CanSave);

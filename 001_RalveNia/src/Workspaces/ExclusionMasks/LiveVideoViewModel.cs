@@ -343,7 +343,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
                 var peakData = image.GetPeak(x).GetValueOrDefault();
                 var sub = peakData.Subpixel;
                 var row = (int)Math.Round(sub / 32.0);
-                if (row <= 0) { continue; }
+                if (row <= 0 || row >= h) { continue; }
                 var b = peakData.Brightness;
                 if (b <= 0 || b >= 32768) { continue; }
                 var i = row * w * 3 + x * 3;

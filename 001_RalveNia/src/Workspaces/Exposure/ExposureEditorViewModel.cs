@@ -31,6 +31,7 @@ namespace RalveNia.Workspaces.Exposure
         private readonly int refreshIntervalMs = 50;
         private CancellationTokenSource cts;
         private Thread thread;
+        private Thread stoppingThread;
         public RowDetailsViewModel RowDetailsViewModel { get; }
         public ProfileDetailOverlayViewModel Overlay { get; }
 
@@ -61,6 +62,7 @@ namespace RalveNia.Workspaces.Exposure
                         StopPreview();
                     }
                 }
+                latestProfile.Clear();
 
                 selectedScanHead = value;
 
@@ -218,10 +220,10 @@ namespace RalveNia.Workspaces.Exposure
             dispatcherTimer.Stop();
         }
 
-        protected override void NewItemActivated()
+        protected override async void NewItemActivated()
         {
             Logger.Info("New Item Activated for Exposure");
-            Task.Delay(500);
+            await Task.Delay(500);
             SelectedScanHead = ActiveItem.Head;
         }
 
@@ -237,7 +239,10 @@ namespace RalveNia.Workspaces.Exposure
                 IsBusy = true;
                 logger.Debug("Starting exposure preview thread");
                 cts = new CancellationTokenSource();
-                thread = new Thread(() => { PreviewThread(cts.Token); }) { IsBackground = true };
+                var token = cts.Token;
+                var previous = stoppingThread;
+                // the new thread waits until the stopped one has released its head
+                thread = new Thread(() => { previous?.Join(); PreviewThread(token); }) { IsBackground = true };
                 thread.Start();
             }
         }
@@ -250,6 +255,7 @@ namespace RalveNia.Workspaces.Exposure
                 {
                     cts.Cancel();
                     thread.Join(100);
+                    stoppingThread = thread;
                     logger.Debug("Stopped exposure preview thread");
                 }
             }
@@ -405,7 +411,7 @@ namespace RalveNia.Workspaces.Exposure
             {
                 series[camLaser].Points.Clear();
 
-                if (latestProfile.ContainsKey(camLaser) && camLaser.Camera == ActiveCameraOrLaser.Camera && camLaser.Laser == ActiveCameraOrLaser.Laser)
+                if (latestProfile.ContainsKey(camLaser) && camLaser.Camera == ActiveCameraOrLaser?.Camera && camLaser.Laser == ActiveCameraOrLaser?.Laser)
                 {
                     series[camLaser].Points.AddRange(latestProfile[camLaser].CameraCoordinates.Where(p => p.X != Point2D.InvalidCoordinate.X).Select(q => new ScatterPoint(q.Y, q.X / 32.0, double.NaN, q.Brightness)));
                     if (latestProfile[camLaser].Camera == ActiveCameraOrLaser.Camera &&
@@ -430,7 +436,7 @@ namespace RalveNia.Workspaces.Exposure
             }
 
             colorAxis.IsAxisVisible = UseIntensity;
-            foreach (var camLaser in ScanHeads[0].AlignableItems)
+            foreach (var camLaser in ScanHeads.SelectMany(h => h.AlignableItems).DistinctBy(q => new CameraLaserPair(q.Camera, q.Laser)))
             {
                 ScatterSeries s = null;
                 if (UseIntensity)

@@ -179,6 +179,11 @@ namespace RalveNia.Workspaces.Exposure
 
 		public void Apply()
 		{
+			if (!validator.Validate(this).IsValid)
+			{
+				return;
+			}
+
 			var newConfiguration = new ScanHeadConfigurationDto(ScanHead.Exposure)
 			{
 				MinLaserOnTimeUs = MinLaserOnTimeUs,
@@ -191,8 +196,6 @@ namespace RalveNia.Workspaces.Exposure
 
 			ScanHead.Exposure = newConfiguration;
 			OnApplyConfiguration();
-
-			validator.Validate(this);
 		}
 
 
@@ -211,6 +214,11 @@ namespace RalveNia.Workspaces.Exposure
 
 		public void CopyToAll()
 		{
+			if (!validator.Validate(this).IsValid)
+			{
+				return;
+			}
+
 			foreach (var scanHeadDto in ScanHead.Parent.ScanHeads.Values)
 			{
 				var newConfiguration = new ScanHeadConfigurationDto(ScanHead.Exposure)

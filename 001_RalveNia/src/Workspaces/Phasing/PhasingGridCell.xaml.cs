@@ -40,7 +40,9 @@ public partial class PhasingGridCell : System.Windows.Controls.UserControl, INot
         get => phaseItem;
         set {
             phaseItem = value;
-            phaseItem.PropertyChanged += (_, _) => OnPropertyChanged(nameof(IsInPhase));
+            if (phaseItem != null) {
+                phaseItem.PropertyChanged += (_, _) => OnPropertyChanged(nameof(IsInPhase));
+            }
         }
     }
 

@@ -151,7 +151,10 @@ namespace RalveNia.Workspaces.Preview
           IsBusy = true;
           logger.Debug( "Starting exposure preview thread" );
           cts = new CancellationTokenSource();
-          thread = new Thread( () => PreviewThread( cts.Token ) ) { IsBackground = true };
+          var token = cts.Token;
+          var previous = stoppingThread;
+          // the new thread waits until the stopped one has released the heads
+          thread = new Thread( () => { previous?.Join(); PreviewThread( token ); } ) { IsBackground = true };
           thread.Start();
         }
     }
@@ -163,6 +166,7 @@ namespace RalveNia.Workspaces.Preview
         scanTokenSource.Cancel();
         cts.Cancel();
         thread.Join( 100 );
+        stoppingThread = thread;
         logger.Debug( "Stopped preview thread" );
       }
 
@@ -305,6 +309,7 @@ namespace RalveNia.Workspaces.Preview
     private CancellationTokenSource? cts;
     private CancellationTokenSource scanTokenSource;
     private Thread? thread;
+    private Thread? stoppingThread;
 
     private bool isBusy, isLive, enableFrameScanningMode;
 

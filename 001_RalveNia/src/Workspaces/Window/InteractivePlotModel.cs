@@ -353,6 +353,7 @@ namespace RalveNia.Workspaces.Window
                         StrokeThickness = 1.0,
                         Color = TemporaryLineColor
                     };
+                    currentPolylineAnnotation.Points.Add(p0);
                     Annotations.Add(currentPolylineAnnotation);
 
                     // Remove previous polygon

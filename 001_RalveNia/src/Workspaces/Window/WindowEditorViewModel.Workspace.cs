@@ -62,7 +62,7 @@ public partial class WindowEditorViewModel
         }
 
         if (ActiveItem == null)
-            ActiveItem = Model.AlignableItems.FirstOrDefault();
+            ActiveItem = Model?.AlignableItems.FirstOrDefault();
 
         UpdateProfile(true);
     }
@@ -157,9 +157,9 @@ public partial class WindowEditorViewModel
             return;
         }
 
-        if (cache[ActiveItem].Vertices.Count >= 3 && applyWindow)
+        if (applyWindow && cache.TryGetValue(ActiveItem, out var cached) && cached.Vertices.Count >= 3)
         {
-            var window = ScanWindow.CreateScanWindowPolygonal(cache[ActiveItem].Vertices);
+            var window = ScanWindow.CreateScanWindowPolygonal(cached.Vertices);
             if (ActiveItem.Head.IsCameraDriven)
                 scanSystem.GetScanHeadByID(ActiveItem.Head.Id).SetWindow(ActiveItem.Camera, window);
             else
