@@ -209,6 +209,7 @@ namespace ScanSystemBuilder
                 if (value == hasExposureChanges) return;
                 hasExposureChanges = value;
                 OnPropertyChanged(nameof(HasExposureChanges));
+                OnPropertyChanged(nameof(HasChanges));
             }
         }
 

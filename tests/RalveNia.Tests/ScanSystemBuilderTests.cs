@@ -95,6 +95,13 @@ public class ScanSystemBuilderTests
             Assert.True(dto.HasChanges);
         }
         Assert.Equal(new[] { "HasChanges", "Name", "HasChanges" }, changed.Take(3));
+
+        item.ClearChanges();
+        item.Exposure = new ScanHeadConfigurationDto { MaxLaserOnTimeUs = 900 };
+        var raised = new List<string>();
+        item.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        item.ClearChanges();
+        Assert.Contains("HasChanges", raised);
     }
 
     [Fact]

@@ -70,7 +70,7 @@ namespace ScanSystemBuilder.Extensions
             p.points = new Point2D[pointCount];
             for (int i = 0; i < pointCount; i++)
             {
-                var angle = startAngleRad + i * Math.PI / (pointCount * lengthRad);
+                var angle = startAngleRad + i * lengthRad / pointCount;
                 p.points[i] = new Point2D(
                     (float)(x + Math.Cos(angle) * radius) * 1000,
                     (float)(y + Math.Sin(angle) * radius) * 1000
