@@ -262,7 +262,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
     {
         foreach (var axis in LiveView.Axes)
         {
-            axis.IsAxisVisible = hideGrid;
+            axis.IsAxisVisible = !hideGrid;
         }
 
         LiveView.InvalidatePlot(true);

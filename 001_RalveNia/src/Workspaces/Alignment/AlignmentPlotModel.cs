@@ -106,6 +106,7 @@ public class AlignmentPlotModel : BasePlotModel
 
     private void HandleMouseUp(OxyMouseEventArgs args)
     {
+        mouseIsDown = OxyMouseButton.None;
         if (!MouseActive)
         {
             args.Handled = false;
@@ -118,7 +119,6 @@ public class AlignmentPlotModel : BasePlotModel
             return;
         }
 
-        mouseIsDown = OxyMouseButton.None;
         InvalidatePlot(false);
         args.Handled = true;
     }

@@ -74,7 +74,7 @@ namespace RalveNia.Workspaces.Diagnostics
         {
             Content = string.Empty;
             var logUrl = $"http://js-50-{head?.Serial}.local:8080/files/server.log";
-            var cts = new CancellationTokenSource();
+            using var cts = new CancellationTokenSource();
             cts.CancelAfter(5000);
 
             logger.Debug("Trying to download server log file from: " + logUrl + " ");

@@ -231,7 +231,7 @@ namespace RalveNia.Workspaces.ExclusionMasks
 
         public void Start()
         {
-            if (thread == null || !thread.IsAlive)
+            if (CurrentSystem != null && (thread == null || !thread.IsAlive))
             {
                 IsBusy = true;
                 logger.Debug("Starting live video thread");

@@ -39,12 +39,17 @@ public partial class PhasingGridCell : System.Windows.Controls.UserControl, INot
     public PhaseableItem? PhaseItem {
         get => phaseItem;
         set {
+            if (phaseItem != null) {
+                phaseItem.PropertyChanged -= PhaseItemOnPropertyChanged;
+            }
             phaseItem = value;
             if (phaseItem != null) {
-                phaseItem.PropertyChanged += (_, _) => OnPropertyChanged(nameof(IsInPhase));
+                phaseItem.PropertyChanged += PhaseItemOnPropertyChanged;
             }
         }
     }
+
+    private void PhaseItemOnPropertyChanged(object? sender, PropertyChangedEventArgs e) => OnPropertyChanged(nameof(IsInPhase));
 
     private bool hasWarnings;
 

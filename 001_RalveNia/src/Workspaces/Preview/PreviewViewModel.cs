@@ -119,7 +119,7 @@ namespace RalveNia.Workspaces.Preview
     public void HideGrid( bool hideGrid )
     {
       foreach( var axis in Plot.Axes )
-        axis.IsAxisVisible = hideGrid;
+        axis.IsAxisVisible = !hideGrid;
 
       Plot.InvalidatePlot( true );
     }

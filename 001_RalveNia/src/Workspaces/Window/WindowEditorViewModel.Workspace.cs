@@ -57,6 +57,7 @@ public partial class WindowEditorViewModel
             catch (System.Exception ex)
             {
                 Logger.Debug(ex, "Failed to create temporary scan system");
+                scanSystem?.Dispose();
                 scanSystem = null;
             }
         }
@@ -146,7 +147,7 @@ public partial class WindowEditorViewModel
 
     public void HideGrid(bool hideGrid)
     {
-        PlotModel.HideGrid = !hideGrid;
+        PlotModel.HideGrid = hideGrid;
     }
 
     private void UpdateProfile(bool applyWindow)
@@ -170,7 +171,7 @@ public partial class WindowEditorViewModel
             if (ActiveItem.Head.IsCameraDriven)
                 scanSystem.GetScanHeadByID(ActiveItem.Head.Id).SetWindow(ActiveItem.Camera, ScanWindow.CreateScanWindowUnconstrained());
             else
-                scanSystem.GetScanHeadByID(ActiveItem.Head.Id).SetWindow(ScanWindow.CreateScanWindowUnconstrained());
+                scanSystem.GetScanHeadByID(ActiveItem.Head.Id).SetWindow(ActiveItem.Laser, ScanWindow.CreateScanWindowUnconstrained());
         }
 
         CurrentProfile = ActiveItem.Head.IsCameraDriven
