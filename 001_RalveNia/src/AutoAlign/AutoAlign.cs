@@ -24,7 +24,7 @@ namespace RalveNia.AutoAlign
         /// </summary>
         private const double RHO = 180 / Math.PI;
 
-        private double x1, y1, roll;
+        private double x, y, roll;
 
         private double error = double.NaN;
 
@@ -40,11 +40,11 @@ namespace RalveNia.AutoAlign
         {
             get
             {
-                return x1;
+                return x;
             }
             set
             {
-                x1 = value;
+                x = value;
                 OnPropertyChanged(nameof(X));
             }
         }
@@ -53,11 +53,11 @@ namespace RalveNia.AutoAlign
         {
             get
             {
-                return y1;
+                return y;
             }
             set
             {
-                y1 = value;
+                y = value;
                 OnPropertyChanged(nameof(Y));
             }
         }

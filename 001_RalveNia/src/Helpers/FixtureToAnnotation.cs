@@ -53,7 +53,7 @@ namespace RalveNia.Helpers
       return ellipseAnnotation;
     }
 
-    public static Annotation ToAnnotation(this LineFeature cf, OxyColor color)
+    public static Annotation ToAnnotation(this LineFeature lf, OxyColor color)
     {
       PolygonAnnotation skewLine = new PolygonAnnotation()
       {
@@ -63,8 +63,8 @@ namespace RalveNia.Helpers
         Stroke = color
       };
       // A polygon with only these two points draws the straight segment between the endpoints.
-      skewLine.Points.Add(new DataPoint(cf.X1, cf.Y1));
-      skewLine.Points.Add(new DataPoint(cf.X2, cf.Y2));
+      skewLine.Points.Add(new DataPoint(lf.X1, lf.Y1));
+      skewLine.Points.Add(new DataPoint(lf.X2, lf.Y2));
 
       return skewLine;
     }

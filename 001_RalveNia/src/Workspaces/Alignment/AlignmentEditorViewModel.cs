@@ -228,7 +228,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
 
         var x = currentProfile.Average(q => q.X);
         var y = currentProfile.Average(q => q.Y);
-        var smallerCircle = alignator.ApplyAlignment(new List<Point2D> { new(x, y) }).First();
+        var center = alignator.ApplyAlignment(new List<Point2D> { new(x, y) }).First();
 
         //degrees per increment
         var unit = dir * 1.0 * Math.PI / 180;
@@ -237,7 +237,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
         if (KeyboardHelpers.IsShiftDown())
             unit *= 10.0;
 
-        alignator.ChangeRollAboutPoint(unit, smallerCircle.X, smallerCircle.Y);
+        alignator.ChangeRollAboutPoint(unit, center.X, center.Y);
         alignator.UpdateError(currentProfile);
         ConvertAndDisplay();
     }

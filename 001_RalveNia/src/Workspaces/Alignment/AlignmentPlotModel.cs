@@ -106,7 +106,7 @@ public class AlignmentPlotModel : BasePlotModel
 
     private void HandleMouseUp(OxyMouseEventArgs args)
     {
-        mouseIsDown = OxyMouseButton.None;
+        pressedButton = OxyMouseButton.None;
         if (!MouseActive)
         {
             args.Handled = false;
@@ -146,7 +146,7 @@ public class AlignmentPlotModel : BasePlotModel
         var current = activeSeries.InverseTransform(args.Position);
 
         //dragging the circle around
-        if (mouseIsDown == OxyMouseButton.Left)
+        if (pressedButton == OxyMouseButton.Left)
         {
             var xDiff = current.X - lastMousePosition.X;
             var yDiff = current.Y - lastMousePosition.Y;
@@ -155,15 +155,15 @@ public class AlignmentPlotModel : BasePlotModel
         }
 
         //rotating the pointed item around
-        else if (mouseIsDown == OxyMouseButton.Right)
+        else if (pressedButton == OxyMouseButton.Right)
         {
-            var current1 = current.X - firstMousePosition.X;
-            var current2 = Math.Atan2(current.Y - firstMousePosition.Y, current1);
+            var currentDx = current.X - firstMousePosition.X;
+            var currentAngle = Math.Atan2(current.Y - firstMousePosition.Y, currentDx);
 
-            var last1 = lastMousePosition.X - firstMousePosition.X;
-            var last2 = Math.Atan2(lastMousePosition.Y - firstMousePosition.Y, last1);
+            var lastDx = lastMousePosition.X - firstMousePosition.X;
+            var lastAngle = Math.Atan2(lastMousePosition.Y - firstMousePosition.Y, lastDx);
 
-            var diff = lastMousePosition.Equals(firstMousePosition) ? 0 : current2 - last2;
+            var diff = lastMousePosition.Equals(firstMousePosition) ? 0 : currentAngle - lastAngle;
 
             var offsetX = firstMousePosition.X;
             var offsetY = firstMousePosition.Y;
@@ -200,7 +200,7 @@ public class AlignmentPlotModel : BasePlotModel
         }
     }
 
-    private OxyMouseButton mouseIsDown = OxyMouseButton.None;
+    private OxyMouseButton pressedButton = OxyMouseButton.None;
     private ScatterSeries activeSeries;
     private DataPoint lastMousePosition;
     private DataPoint firstMousePosition;
@@ -234,7 +234,7 @@ public class AlignmentPlotModel : BasePlotModel
         {
             firstMousePosition = activeSeries.InverseTransform(args.Position);
             lastMousePosition = firstMousePosition;
-            mouseIsDown = args.ChangedButton;
+            pressedButton = args.ChangedButton;
             args.Handled = true;
         }
     }

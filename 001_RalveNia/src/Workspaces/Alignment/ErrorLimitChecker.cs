@@ -71,25 +71,25 @@ public class ErrorLimitChecker
     {
         if (val is not null)
         {
-            IQuantity errorplane = Length.FromInches(1000);
+            IQuantity errorLength = Length.FromInches(1000);
 
             if (double.IsNaN(val.Value)) return AlignmentQuality.Unknown;
             if (model is null) return AlignmentQuality.Unknown;
             switch (model.Units)
             {
             case ScanSystemUnits.INCHES:
-                errorplane = Length.FromInches(val.Value);
+                errorLength = Length.FromInches(val.Value);
                 break;
             case ScanSystemUnits.MILLIMETERS:
-                errorplane = Length.FromMillimeters(val.Value);
+                errorLength = Length.FromMillimeters(val.Value);
                 break;
             case ScanSystemUnits.Unknown:
                 return AlignmentQuality.Unknown;
             }
 
-            if (errorplane.ToUnit(Units.LengthUnit.Millimeter).Value > ErrorThreshold.ToUnit(Units.LengthUnit.Millimeter).Value) return AlignmentQuality.Error;
-            if (errorplane.ToUnit(Units.LengthUnit.Millimeter).Value > WarnThreshold.ToUnit(Units.LengthUnit.Millimeter).Value) return AlignmentQuality.Warn;
-            if (((double)errorplane.ToUnit(Units.LengthUnit.Millimeter).Value).ApproximatelyEquals(0)) return AlignmentQuality.Unknown;
+            if (errorLength.ToUnit(Units.LengthUnit.Millimeter).Value > ErrorThreshold.ToUnit(Units.LengthUnit.Millimeter).Value) return AlignmentQuality.Error;
+            if (errorLength.ToUnit(Units.LengthUnit.Millimeter).Value > WarnThreshold.ToUnit(Units.LengthUnit.Millimeter).Value) return AlignmentQuality.Warn;
+            if (((double)errorLength.ToUnit(Units.LengthUnit.Millimeter).Value).ApproximatelyEquals(0)) return AlignmentQuality.Unknown;
             return AlignmentQuality.Ok;
         }
 

@@ -22,10 +22,10 @@ public class ResultsOverlayViewModel : Screen
 
     public string LinearUnitString { get; private set; } = "";
     public string AngularUnitString { get; private set; } = "°";
-    private string formatProvider = "{0:F2}";
-    private string errorFormatProvider = "{0:F3}";
-    public string ShiftX => string.Format(formatProvider, Alignator.X);
-    public string ShiftY => string.Format(formatProvider, Alignator.Y);
+    private string shiftFormat = "{0:F2}";
+    private string errorFormat = "{0:F3}";
+    public string ShiftX => string.Format(shiftFormat, Alignator.X);
+    public string ShiftY => string.Format(shiftFormat, Alignator.Y);
     public string Roll => $"{Alignator.Roll:F2}";
 
     public string Iterations
@@ -55,7 +55,7 @@ public class ResultsOverlayViewModel : Screen
         }
     }
 
-    public string CurrentFitErrorString => (HasValidError ? string.Format(errorFormatProvider, Alignator.Error) : "---") + LinearUnitString;
+    public string CurrentFitErrorString => (HasValidError ? string.Format(errorFormat, Alignator.Error) : "---") + LinearUnitString;
 
     private AlignableItem selectedItem;
     public ResultsOverlayViewModel(IEventAggregator eventAggregator, ScanSystemManager manager, AutoAlign.AutoAlign alignator, ErrorLimitChecker limitChecker, ILogger logger)
@@ -69,10 +69,10 @@ public class ResultsOverlayViewModel : Screen
         this.Manager.ModelLoaded += (_, _) =>
         {
             LinearUnitString = Manager.Model is not null ? UiStrings.UiString(Manager.Model.Units) : "";
-            formatProvider = Manager.Model is not null ?
+            shiftFormat = Manager.Model is not null ?
                 Manager.Model.Units == ScanSystemUnits.INCHES ? "{0:F2}" : "{0:F1}" :
                 "{0:F1}";
-            errorFormatProvider = Manager.Model is not null
+            errorFormat = Manager.Model is not null
                 ? Manager.Model.Units == ScanSystemUnits.INCHES ? "{0:F3}" : "{0:F2}"
                 : "{0:F2}";
             Refresh();
@@ -128,12 +128,12 @@ public class ResultsOverlayViewModel : Screen
             }
             else
             {
-                var head = ai.Head == SelectedItem.Head;
+                var sameHead = ai.Head == SelectedItem.Head;
                 CopyMenuEntries.Add(new CopyMenuEntry(command: new RelayCommand(CopyAlignmentTo),
                     header: ai.Title,
                     commandParameter: ai)
                 {
-                    Preferred = head,
+                    Preferred = sameHead,
                     Self = false
                 });
             }

@@ -86,13 +86,13 @@ namespace RalveNia.Workspaces.Diagnostics
                 IsBusy = true;
                 Content = await client.GetStringAsync(new Uri(logUrl), cts.Token);
                 LogEntries.Clear();
-                foreach (var i in content.Split('\n'))
+                foreach (var line in content.Split('\n'))
                 {
-                    if(!string.IsNullOrEmpty(i))
+                    if(!string.IsNullOrEmpty(line))
                     {
-                        if (ServerLogParser.MakeEntry(lineNum++, i) is { } l)
+                        if (ServerLogParser.MakeEntry(lineNum++, line) is { } entry)
                         {
-                            LogEntries.Add(l);
+                            LogEntries.Add(entry);
                         }
                         else
                         {

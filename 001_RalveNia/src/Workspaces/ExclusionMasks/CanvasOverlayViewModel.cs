@@ -148,10 +148,10 @@ namespace RalveNia.Workspaces.ExclusionMasks
 		private void Delete(IEnumerable<Shape> shapes)
 		{
 			var collection = shapes.ToList();
-			foreach (var result in collection)
+			foreach (var shape in collection)
 			{
-				result.MouseDown -= this.ShapeOnMouseDown;
-				this.canvas.Children.Remove(result);
+				shape.MouseDown -= this.ShapeOnMouseDown;
+				this.canvas.Children.Remove(shape);
 			}
 
 			NotifyOfPropertyChange(() => HasMaskRects);

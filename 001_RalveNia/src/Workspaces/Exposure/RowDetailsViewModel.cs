@@ -279,10 +279,10 @@ namespace RalveNia.Workspaces.Exposure
 					return "";
 				}
 
-				var firstOrDefault = validator.Validate(this).Errors.FirstOrDefault(p => p.PropertyName == columnName);
-				if (firstOrDefault != null)
+				var error = validator.Validate(this).Errors.FirstOrDefault(p => p.PropertyName == columnName);
+				if (error != null)
 				{
-					return firstOrDefault.ErrorMessage;
+					return error.ErrorMessage;
 				}
 
 				return "";

@@ -136,12 +136,12 @@ public class PhaseEditorViewModel : WorkspaceBase {
             }
         }
         else {
-            var c1 = PhaseableItems.Where(q => q.Item.Camera == Camera.A).ToList();
-            var c2 = PhaseableItems.Where(q => q.Item.Camera == Camera.B).ToList();
+            var cameraAItems = PhaseableItems.Where(q => q.Item.Camera == Camera.A).ToList();
+            var cameraBItems = PhaseableItems.Where(q => q.Item.Camera == Camera.B).ToList();
             var i = 0;
-            foreach (var (pair1, pair2) in c1.Zip(c2)) {
-                pair1.Phase = i++;
-                pair2.Phase = i++;
+            foreach (var (itemA, itemB) in cameraAItems.Zip(cameraBItems)) {
+                itemA.Phase = i++;
+                itemB.Phase = i++;
             }
         }
     }
@@ -165,8 +165,8 @@ public class PhaseEditorViewModel : WorkspaceBase {
             columns[index].PhaseNumber = index;
 
         // Items of later phases move down with their columns.
-        foreach (var pickableItem in PhaseableItems.Where(q => q.Phase >= columnToDelete.PhaseNumber))
-            pickableItem.Phase = pickableItem.Phase == columnToDelete.PhaseNumber ? -1 : pickableItem.Phase - 1;
+        foreach (var phaseableItem in PhaseableItems.Where(q => q.Phase >= columnToDelete.PhaseNumber))
+            phaseableItem.Phase = phaseableItem.Phase == columnToDelete.PhaseNumber ? -1 : phaseableItem.Phase - 1;
 
         NotifyOfPropertyChange(() => CanRemovePhase);
     }

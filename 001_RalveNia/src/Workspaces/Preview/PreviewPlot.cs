@@ -18,7 +18,7 @@ namespace RalveNia.Workspaces.Preview
 {
     public class PreviewPlot : BasePlotModel
     {
-        private readonly Dictionary<AlignableItem, ScatterSeries> idToSeries = new Dictionary<AlignableItem, ScatterSeries>();
+        private readonly Dictionary<AlignableItem, ScatterSeries> itemToSeries = new Dictionary<AlignableItem, ScatterSeries>();
         /// <summary>
         /// Tuple keys compare by their components, so a freshly built key for a profile matches the
         /// key stored for its item.
@@ -31,16 +31,16 @@ namespace RalveNia.Workspaces.Preview
             // redrawn here, so the new colour shows on the next invalidation.
             ColorService.ItemColorChanged += (_, _) =>
             {
-                foreach (var item in idToSeries.Keys)
+                foreach (var item in itemToSeries.Keys)
                 {
-                    idToSeries[item].MarkerFill = idToSeries[item].MarkerStroke = ColorService.GetItemOxyColor(item);
+                    itemToSeries[item].MarkerFill = itemToSeries[item].MarkerStroke = ColorService.GetItemOxyColor(item);
                 }
             };
         }
 
         public void CreateSeries(IEnumerable<ScanHeadDto> enabledHeads)
         {
-            idToSeries.Clear();
+            itemToSeries.Clear();
             profileToSeries.Clear();
             Series.Clear();
             foreach (var head in enabledHeads)
@@ -54,7 +54,7 @@ namespace RalveNia.Workspaces.Preview
                         MarkerSize = 1,
                         MarkerType = MarkerType.Cross
                     };
-                    idToSeries.Add(item, series);
+                    itemToSeries.Add(item, series);
                     // Add throws on a duplicate key, so no two items may share a head, camera and
                     // laser.
                     profileToSeries.Add(new Tuple<uint, Camera, Laser>(head.Id, item.Camera, item.Laser), series);
@@ -66,7 +66,7 @@ namespace RalveNia.Workspaces.Preview
 
         public void ShowProfiles(List<IProfile> profiles)
         {
-            foreach (var series in idToSeries.Values)
+            foreach (var series in itemToSeries.Values)
             {
                 series.Points.Clear();
             }

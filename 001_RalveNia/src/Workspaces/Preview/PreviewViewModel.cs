@@ -16,7 +16,7 @@ namespace RalveNia.Workspaces.Preview
 
   public class PreviewViewModel : WorkspaceBase
   {
-    /// <inheritdoc cref="IWorkspaceViewModel.Id"/>
+    /// <inheritdoc cref="IWorkspace.Id"/>
     public override string Id => "Preview";
 
     public override string WorkspaceName => "Preview";
@@ -213,7 +213,7 @@ namespace RalveNia.Workspaces.Preview
         pinchot.StartScanning( minScanPeriod + 30, JoeScan.Pinchot.DataFormat.XYBrightnessFull, enableFrameScanningMode ? ScanningMode.Frame : ScanningMode.Profile );
 
         var ct             = scanTokenSource.Token;
-        var profilesPerSec = 0;
+        var receivedProfileCount = 0;
         totalFrameProfileCount = 0;
         frameSequenceNumber    = 0;
 
@@ -235,7 +235,7 @@ namespace RalveNia.Workspaces.Preview
               if( prof == null )
                 continue;
 
-              profilesPerSec++;
+              receivedProfileCount++;
 
               ReceivedProfiles[new Tuple<uint, Camera, Laser>( prof.ScanHeadID, prof.Camera, prof.Laser )] = prof;
             }
@@ -246,9 +246,9 @@ namespace RalveNia.Workspaces.Preview
               NotifyOfPropertyChange( () => BrokenSequenceText );
             }
 
-            if( profilesPerSec != frame.Count )
+            if( receivedProfileCount != frame.Count )
             {
-              lostProfileCount += frame.Count - profilesPerSec;
+              lostProfileCount += frame.Count - receivedProfileCount;
               NotifyOfPropertyChange( () => LostProfilesText );
             }
 
@@ -258,7 +258,7 @@ namespace RalveNia.Workspaces.Preview
             NotifyOfPropertyChange( () => TotalFrameProfilesText );
             NotifyOfPropertyChange( () => FrameSequenceText );
 
-            profilesPerSec = 0;
+            receivedProfileCount = 0;
           }
           else
           {

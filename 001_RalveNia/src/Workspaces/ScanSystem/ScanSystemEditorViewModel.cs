@@ -288,11 +288,11 @@ public class ScanSystemEditorViewModel : WorkspaceBase
         var networkManager = IoC.Get<INetworkStatusChecker>();
         if (result.Result)
         {
-            foreach (var ipAddr in vm.SerialNumberList)
+            foreach (var serialNumber in vm.SerialNumberList)
             {
                 try
                 {
-                    var head = Model!.AddHead(ipAddr, vm.SelectedScanHeadModel ?? ProductType.UNKNOWN);
+                    var head = Model!.AddHead(serialNumber, vm.SelectedScanHeadModel ?? ProductType.UNKNOWN);
 
                     if (head != null)
                     {
