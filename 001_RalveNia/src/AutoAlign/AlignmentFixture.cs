@@ -169,9 +169,6 @@ namespace RalveNia.AutoAlign
             int count = 0;
             int index = 0;
 
-            Point2D current;
-            Point2D next;
-
             if (pts == null)
             {
                 throw new ArgumentNullException("pts");
@@ -183,9 +180,6 @@ namespace RalveNia.AutoAlign
                 return double.NaN;
             }
 
-            current = new Point2D(pts[Begin - 1].X, pts[Begin - 1].Y);
-            next = new Point2D(pts[Begin].X, pts[Begin].Y);
-
             IAlignmentFeature[] features = Features.Where(q => q is CircleFeature).ToArray();
             if (features.Length == 0)
             {
@@ -196,8 +190,6 @@ namespace RalveNia.AutoAlign
             // indices 3 to 6 are checked, and only those that lie inside the valid area.
             for (int i = Begin; i < pts.Length - End; ++i)
             {
-                next = new Point2D(pts[i + 1].X, pts[i + 1].Y);
-
                 if (IsWithinRange(pts[i].X, pts[i].Y))
                 {
                     for (int j = 0; j < features.Length; j++)

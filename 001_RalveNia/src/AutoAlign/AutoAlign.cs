@@ -227,7 +227,7 @@ namespace RalveNia.AutoAlign
 
             // The profile is materialised once, so every trial transforms the same points.
             var pts = profile as Point2D[] ?? profile.ToArray();
-            double prev_error = fixture.GetError(ApplyAlignment(pts.ToArray()));
+            double prev_error = fixture.GetError(ApplyAlignment(pts));
             if(prev_error == double.MaxValue || double.IsNaN(prev_error))
             {
                 Error = double.NaN;

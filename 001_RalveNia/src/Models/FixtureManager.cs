@@ -10,18 +10,14 @@ using System;
 using RalveNia.AutoAlign;
 using RalveNia.Interfaces;
 
-
-// Namespaces
 namespace RalveNia.Models
 {
-  // Public classes
   public class FixtureManager
   {
     private readonly IEnvironmentService environmentService;
 
     public IObservableCollection<AlignmentFixture> Fixtures { get; } = new BindableCollection<AlignmentFixture>();
 
-    // Constructor
     public FixtureManager(IEnvironmentService environmentService)
     {
       this.environmentService = environmentService;
@@ -38,7 +34,6 @@ namespace RalveNia.Models
       return this.Fixtures.FirstOrDefault(q => q.Name == name);
     }
 
-    // Private methods
     private void LoadExistingFixtures()
     {
 

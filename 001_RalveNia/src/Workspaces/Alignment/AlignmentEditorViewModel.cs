@@ -231,7 +231,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
         var center = alignator.ApplyAlignment(new List<Point2D> { new(x, y) }).First();
 
         //degrees per increment
-        var unit = dir * 1.0 * Math.PI / 180;
+        var unit = dir * Math.PI / 180;
 
         //If shift is down, go 10x more
         if (KeyboardHelpers.IsShiftDown())
@@ -334,10 +334,9 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
 
         if (MessageBoxResult.Yes == MessageBox.Show(msg))
         {
-            var newOri = SelectedOrientation == ScanHeadOrientation.SENSOR_DOWNSTREAM
+            SelectedOrientation = SelectedOrientation == ScanHeadOrientation.SENSOR_DOWNSTREAM
                 ? ScanHeadOrientation.CABLE_DOWNSTREAM
                 : ScanHeadOrientation.SENSOR_DOWNSTREAM;
-            SelectedOrientation = newOri;
             Logger.Debug("Confirmed Change of Orientation");
         }
     }
@@ -372,8 +371,7 @@ public class AlignmentEditorViewModel : WorkspaceBase, Caliburn.Micro.IHandle<st
 
         LiveView.MouseActive = true;
         ResultsOverlay.SelectedItem = ActiveItem;
-        var fixName = ActiveItem.Head.Fixture;
-        SelectedFixtureBuffer.Assign(FixtureManager.GetFixture(fixName));
+        SelectedFixtureBuffer.Assign(FixtureManager.GetFixture(ActiveItem.Head.Fixture));
         SelectedOrientation = ActiveItem.Head.Orientation;
 
         //do not resume where you left off, do so only if we have do not have it in the cache

@@ -65,7 +65,7 @@ public class ErrorLimitChecker
         manager.ModelLoaded += (_, _) => model = manager.Model;
     }
 
-    private ScanSystemDto? model = null!;
+    private ScanSystemDto? model;
 
     public AlignmentQuality CheckErrorLimit(double? val)
     {

@@ -51,8 +51,7 @@ public class PhaseEditorViewModel : WorkspaceBase {
             if (value == groupByHead) return;
             groupByHead = value;
 
-            var grouping = groupedView;
-            if (grouping?.CanGroup == true) {
+            if (groupedView?.CanGroup == true) {
                 groupedView.GroupDescriptions.Clear();
                 if (groupByHead) {
                     groupedView.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
@@ -246,23 +245,20 @@ public class PhaseEditorViewModel : WorkspaceBase {
     private readonly ICollectionView groupedView;
 
     private void AddNewColumn(int phaseNo) {
-        var col = phaseGrid.Columns;
-
-        var col3 = new PhasingGridColumn(phaseNo) {
+        var column = new PhasingGridColumn(phaseNo) {
             HeaderTemplate = (System.Windows.DataTemplate) phaseGrid.Resources["PhaseHeaderTemplate"],
             CellTemplate = (System.Windows.DataTemplate) phaseGrid.Resources["PhaseCellTemplate"],
             MinWidth = 80,
             Header = $"Phase {phaseNo + 1}"
         };
 
-        col.Add(col3);
+        phaseGrid.Columns.Add(column);
 
         NotifyOfPropertyChange(() => CanRemovePhase);
     }
 
     private void RemoveAllColumns() {
-        var col = phaseGrid.Columns;
-        var pColumns = col.OfType<PhasingGridColumn>().ToList();
+        var pColumns = phaseGrid.Columns.OfType<PhasingGridColumn>().ToList();
         foreach (var pColumn in pColumns) {
             phaseGrid.Columns.Remove(pColumn);
         }

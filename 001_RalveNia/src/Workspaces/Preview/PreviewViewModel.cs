@@ -182,7 +182,7 @@ namespace RalveNia.Workspaces.Preview
 
       foreach( var profile in ReceivedProfiles.Values )
         if( TreeModel.ShowInPreview( profile.ScanHeadID, profile.Camera, profile.Laser ) )
-          profilesToShow.Add( profile as Profile );
+          profilesToShow.Add( profile );
 
       ReceivedProfiles.Clear();
 

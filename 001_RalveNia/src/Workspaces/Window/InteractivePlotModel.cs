@@ -56,7 +56,6 @@ namespace RalveNia.Workspaces.Window
             set
             {
                 activeWindow = value;
-                var w = activeWindow;
             }
         }
 
@@ -200,8 +199,7 @@ namespace RalveNia.Workspaces.Window
         private static IEnumerable<DataPoint> Convexitize(IEnumerable<DataPoint> polyPoints)
         {
             var pts = polyPoints.ToList();
-            var hull = ConvexHull.GetConvexHull(pts);
-            return hull;
+            return ConvexHull.GetConvexHull(pts);
         }
         #endregion
 

@@ -116,15 +116,13 @@ public class RectEditorViewModel : Screen
     {
         get
         {
-            var pts = new List<Point2D>
+            return new List<Point2D>
             {
                 new(Left, Top),
                 new(Right, Top),
                 new(Right, Bottom),
                 new(Left, Bottom)
             };
-
-            return pts;
         }
     }
 

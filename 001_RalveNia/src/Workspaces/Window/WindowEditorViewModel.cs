@@ -178,9 +178,7 @@ public partial class WindowEditorViewModel : WorkspaceBase
 
     private void CheckForMissingAlignment()
     {
-        var specific = ActiveItem;
-
-        if (specific != null && !specific.HasAlignment)
+        if (ActiveItem != null && !ActiveItem.HasAlignment)
             Notifier.ShowWarning("There is no alignment set for this item. Creating an alignment first before adding/editing a window.");
     }
 }
