@@ -81,16 +81,16 @@ namespace RalveNia.Workspaces.Diagnostics
         {
             if (head is ScanHeadDto selectedHead)
             {
-                var arg = $"http://{selectedHead.IpAddress}:8080/";
+                var url = $"http://{selectedHead.IpAddress}:8080/";
                 try
                 {
-                    Process.Start(arg);
+                    Process.Start(url);
                 }
                 catch
                 {
                     if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                     {
-                        Process.Start(new ProcessStartInfo(arg) { UseShellExecute = true });
+                        Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                     }
                 }
             }

@@ -211,11 +211,11 @@ public class ScanSystemEditorViewModel : WorkspaceBase
                 dto.FileInfo = new FileInfo(fileName);
                 dto.HasChanges = false;
 
-                var networkManager = IoC.Get<INetworkStatusChecker>();
+                var statusChecker = IoC.Get<INetworkStatusChecker>();
 
                 foreach (var head in dto.ScanHeads.Values)
                 {
-                    head.StatusChecker = networkManager;
+                    head.StatusChecker = statusChecker;
                 }
 
                 // Do this last to prevent problems with lazy handlers.
@@ -244,7 +244,7 @@ public class ScanSystemEditorViewModel : WorkspaceBase
 
         var successful = result.Value;
 
-        var networkManager = IoC.Get<INetworkStatusChecker>();
+        var statusChecker = IoC.Get<INetworkStatusChecker>();
 
         if (successful)
         {
@@ -259,7 +259,7 @@ public class ScanSystemEditorViewModel : WorkspaceBase
 
                         if (head != null)
                         {
-                            head.StatusChecker = networkManager;
+                            head.StatusChecker = statusChecker;
                         }
                     }
                     catch (Exception ex)
@@ -285,7 +285,7 @@ public class ScanSystemEditorViewModel : WorkspaceBase
         settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
         var result = windowManager.ShowDialogAsync(vm, null, settings);
 
-        var networkManager = IoC.Get<INetworkStatusChecker>();
+        var statusChecker = IoC.Get<INetworkStatusChecker>();
         if (result.Result)
         {
             foreach (var serialNumber in vm.SerialNumberList)
@@ -296,7 +296,7 @@ public class ScanSystemEditorViewModel : WorkspaceBase
 
                     if (head != null)
                     {
-                        head.StatusChecker = networkManager;
+                        head.StatusChecker = statusChecker;
                     }
                 }
                 catch (Exception ex)
