@@ -311,10 +311,10 @@ namespace RalveNia.Workspaces.Exposure
                     var popped = head.TryTakeNextProfile(out var profile, Timeout.InfiniteTimeSpan, token);
                     if (popped)
                     {
-                        if (profile is Profile profile2)
+                        if (profile is Profile p)
                         {
-                            latestProfile[new CameraLaserPair(profile2.Camera, profile2.Laser)] =
-                                profile2;
+                            latestProfile[new CameraLaserPair(p.Camera, p.Laser)] =
+                                p;
                         }
                     }
                 }
